@@ -18,7 +18,7 @@ public class Prefs : MonoBehaviour
 		Application.runInBackground = true;
 
 		// Get IP
-		laIP.text = PlayerPrefs.GetString ("PLAYER_KEY_IP", ipp);
+		laIP.text = PlayerPrefs.GetString ("ip", ipp);
 	}
 	
 	// Update is called once per frame

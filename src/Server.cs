@@ -116,6 +116,7 @@ public class Server : MonoBehaviour {
 	void OnServerInitialized() {
 		// Set here rather than in StartServer because initialization completes asynchronously.
 		_serverInitialized = true;
+		GetComponent<UpdServerBroadcast>().StartBroadcasting(_ipAddress);
 		Debug.Log("Server initialized and ready");
 	}
 
@@ -154,6 +155,7 @@ public class Server : MonoBehaviour {
 
 		Network.Disconnect(500);
 		MasterServer.UnregisterHost();
+		GetComponent<UpdServerBroadcast>().StopBroadcasting();
 		_serverInitialized = false;
 	}
 

@@ -72,7 +72,7 @@ public class UpdClientDiscovering : MonoBehaviour
 		if (receivedBytes != null)
 		{
 			_receivedString = Encoding.ASCII.GetString(receivedBytes);
-			if (_receivedString == "CalvotroUnityServer")
+			if (_receivedString.StartsWith("CalvotroUnityServer "))
 			{
 				Debug.Log("Received data from server: " + remoteEndpoint.ToString());
 				// The server IP comes from the datagram's sender endpoint, not from the payload.
@@ -100,7 +100,7 @@ public class UpdClientDiscovering : MonoBehaviour
 	private void Update()
 	{
 		// Resetting after notification makes each discovery fire the event only once.
-		if (_receivedString == "CalvotroUnityServer")
+		if (_receivedString.StartsWith("CalvotroUnityServer "))
 		{
 			// Le decimos a los observadores que hemos encontrado la IP del servidor
 			if (OnReceivedServerIp!=null)

@@ -8,7 +8,9 @@ using UnityEngine;
 public class UpdServerBroadcast : MonoBehaviour
 {
 	UdpClient _broadcast;
+	IPEndPoint _remoteEndPoint;
 	public int _remotePort = 843;
+	public string _remoteAddress = IPAddress.Broadcast.ToString();
 	private Coroutine _broadcastCoroutine;
 
 	// Use this for initialization
@@ -33,9 +35,8 @@ public class UpdServerBroadcast : MonoBehaviour
 			try
 			{
 				_broadcast = new UdpClient(AddressFamily.InterNetwork);
-				IPEndPoint remoteEndPoint = new IPEndPoint(IPAddress.Broadcast, _remotePort);
-				// Connecting fixes the default destination, so Send needs no endpoint.
-				_broadcast.Connect(remoteEndPoint);
+				// Not connected: a connected socket fails its next Send once a unicast target refuses one.
+				_remoteEndPoint = new IPEndPoint(IPAddress.Parse(_remoteAddress), _remotePort);
 				_broadcastCoroutine = StartCoroutine(BroadcastAsync(ipAddress));
 			}
 			catch (Exception e)
@@ -68,7 +69,7 @@ public class UpdServerBroadcast : MonoBehaviour
 		var bytes = Encoding.ASCII.GetBytes(message);
 		while (true)
 		{
-			_broadcast.Send(bytes, bytes.Length);
+			_broadcast.Send(bytes, bytes.Length, _remoteEndPoint);
 			yield return new WaitForSeconds(1);
 		}
 	}
