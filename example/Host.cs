@@ -68,6 +68,8 @@ public static class Host
 		SharedObjects("Cuerpos", "Caras");
 		Wire(client);
 		_objects["FacesDemo"].SetActive(false);
+		// The mirror cameras render only while UpdateMirrors runs them.
+		foreach (var camera in client.RenderToTextureCameras) camera.enabled = false;
 	}
 
 	/// <summary>

@@ -17,7 +17,7 @@ new Thread(() =>
 		else if (line.Trim().Length > 0)
 		{
 			string command = line;
-			Engine.Post(() => Host.Run(command));
+			Engine.Command(() => Host.Run(command));
 		}
 	}
 	quit = true;

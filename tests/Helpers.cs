@@ -12,18 +12,22 @@ using Xunit;
 /// <summary>Runs one program's scene in this process, built and driven by the example's own code.</summary>
 static class Scene
 {
-	public static string Prefs;
+	public static string PrefsFile;
 
 	public static void Start(string program, bool keepPrefs = false)
 	{
-		if (!keepPrefs) Prefs = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".txt");
-		Host.Build(program, Prefs);
+		if (!keepPrefs) PrefsFile = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".txt");
+		Host.Build(program, PrefsFile);
 		Frames(0.1);
 	}
 
 	public static void Run(params string[] commands)
 	{
-		foreach (var command in commands) Engine.Post(() => Host.Run(command));
+		foreach (var command in commands)
+		{
+			Engine.Command(() => Host.Run(command));
+			Engine.Frame();
+		}
 		Frames(0.1);
 	}
 
