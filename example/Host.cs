@@ -31,7 +31,7 @@ public static class Host
 
 	static void BuildServer()
 	{
-		var server = Obj("Server", typeof(NetworkView), typeof(RPCFunctions), typeof(UpdServerBroadcast), typeof(Server));
+		var server = Obj("Server", typeof(Server), typeof(NetworkView), typeof(RPCFunctions), typeof(UpdServerBroadcast));
 		var broadcast = server.GetComponent<UpdServerBroadcast>();
 		// Points the broadcast at this machine, on the port where the client scene's UpdClientDiscovering listens.
 		broadcast._remoteAddress = "127.0.0.1";
@@ -42,7 +42,7 @@ public static class Host
 
 	static void BuildClient()
 	{
-		var client = Obj("Client", typeof(NetworkView), typeof(RPCFunctions), typeof(UpdClientDiscovering), typeof(Client2)).GetComponent<Client2>();
+		var client = Obj("Client", typeof(Client2), typeof(NetworkView), typeof(RPCFunctions), typeof(UpdClientDiscovering)).GetComponent<Client2>();
 		client.ip = "127.0.0.1";
 		Obj("panelStart", typeof(RectTransform));
 		Obj("panelDiscoverServerIP", typeof(RectTransform));
@@ -60,7 +60,7 @@ public static class Host
 
 	static void BuildCardboard()
 	{
-		var client = Obj("Client", typeof(NetworkView), typeof(RPCFunctions), typeof(ClientCardboard)).GetComponent<ClientCardboard>();
+		var client = Obj("Client", typeof(ClientCardboard), typeof(NetworkView), typeof(RPCFunctions)).GetComponent<ClientCardboard>();
 		client.ip = "127.0.0.1";
 		Obj("CamGUI", typeof(Camera));
 		Obj("CamVR", typeof(Camera));
@@ -180,7 +180,10 @@ public static class Host
 		}
 	}
 
-	/// <summary>What a uGUI button or event calls: "Object.Method", with one optional argument.</summary>
+	/// <summary>
+	/// What a uGUI button or event calls: "Object.Method", with one optional argument, on the first script
+	/// of the object that has the method (each program's own script comes first).
+	/// </summary>
 	static void Call(string target, string argument)
 	{
 		var names = target.Split('.', 2);
