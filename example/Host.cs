@@ -213,7 +213,7 @@ public static class Host
 			if (filter != null) line += ", mesh " + filter.mesh.vertexCount + " vertices";
 			var renderer = go.GetComponent<MeshRenderer>();
 			var texture = renderer?.material.mainTexture;
-			if (texture != null) line += ", texture " + texture.width + "x" + texture.height;
+			if (texture != null) line += ", texture " + texture.width + "x" + texture.height + ", ColorMult " + renderer.material.GetFloat("ColorMult");
 			if (renderer != null && renderer.material.color.a < 1f) line += ", alpha " + renderer.material.color.a;
 			Console.WriteLine(line);
 		}

@@ -71,12 +71,13 @@ public class UpdClientDiscovering : MonoBehaviour
 		// En Update, lo manejamos de forma normal
 		if (receivedBytes != null)
 		{
+			// The server IP comes from the datagram's sender endpoint, not from the payload. It is set
+			// before _receivedString, which Update reads from the main thread to raise the event.
+			_ipAddress = remoteEndpoint.Address.ToString();
 			_receivedString = Encoding.ASCII.GetString(receivedBytes);
 			if (_receivedString.StartsWith("CalvotroUnityServer "))
 			{
 				Debug.Log("Received data from server: " + remoteEndpoint.ToString());
-				// The server IP comes from the datagram's sender endpoint, not from the payload.
-				_ipAddress = remoteEndpoint.Address.ToString();
 				StopDiscovering();
 				isDiscovering = false;
 			}

@@ -78,6 +78,8 @@ public class ClientJobTests
 		Run("Client.UseCurrentServerIP");
 		Assert.Contains("field: 127.0.0.2", Engine.Controls);
 		Assert.Contains("button: Connect to Server", Engine.Controls);
+		Run("field Current IP: 127.0.0.3", "field PORT: 25001", "field PORT: abc");
+		Assert.Equal(("127.0.0.3", 25001), (Get<Client2>("Client").ip, Get<Client2>("Client").remotePort));
 	}
 
 	[Fact]
