@@ -54,7 +54,7 @@ public class LookupTests
 	}
 
 	[Fact]
-	public void Cardboard_looks_up_the_surgeon_and_connects_into_vr()
+	public void Cardboard_looks_up_the_surgeon_connects_into_vr_and_shows_a_lost_connection()
 	{
 		using var service = Service(8080);
 		using var server = Child.Server();
@@ -66,6 +66,8 @@ public class LookupTests
 		Until(() => Get<ClientCardboard>("Client").ClientInitialized, "the connection");
 		Assert.True(Cardboard.SDK.VRModeEnabled);
 
+		server.Dispose();
+		Until(() => Text("textError") == "Lost connection to the server" && !Cardboard.SDK.VRModeEnabled, "the lost connection");
 		service.Dispose();
 		LookUp("1234");
 		Until(() => Text("textError") == "Colud not retrieve ip and port", "the request error");
