@@ -17,12 +17,14 @@ new Thread(() =>
 		else if (line.Trim().Length > 0)
 		{
 			string command = line;
+			// show prints the last frame, so a frame is drawn after the action before it.
+			if (command.Trim() == "show") Engine.Command(() => { });
 			Engine.Command(() => Host.Run(command));
 		}
 	}
 	quit = true;
 }) { IsBackground = true }.Start();
-while (!quit)
+while (!quit || Engine.HasCommands)
 {
 	Engine.Frame();
 	Thread.Sleep(33);

@@ -91,6 +91,14 @@ sealed class Child : IDisposable
 
 	public void Type(string line) => _process.StandardInput.WriteLine(line);
 
+	/// <summary>Ends the input, as the end of a pipe does, and waits for the program to stop.</summary>
+	public void EndInput()
+	{
+		_process.StandardInput.Close();
+		Assert.True(_process.WaitForExit(15000), "The program did not stop at the end of its input");
+		_process.WaitForExit();
+	}
+
 	/// <summary>Waits for the text while this process runs its own scene's frames.</summary>
 	public void WaitFor(string text, int after = 0) =>
 		Scene.Until(() => Output.IndexOf(text, after, StringComparison.Ordinal) >= 0, text, 15);

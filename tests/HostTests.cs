@@ -175,4 +175,14 @@ public class ServerJobTests
 		Assert.Contains("button: Start Server", Engine.Controls);
 		Assert.Contains("label: IP: 127.0.0.1, PORT: 25000\nConnections: 0", Engine.Controls);
 	}
+
+	[Fact]
+	public void Piped_commands_all_run_before_the_example_stops()
+	{
+		using var server = new Child("example.dll", "server");
+		foreach (var line in new[] { "click Start Server", "show", "click Stop Server", "show" }) server.Type(line);
+		server.EndInput();
+		int stop = server.Output.IndexOf("button: Stop Server");
+		Assert.True(stop >= 0 && server.Output.IndexOf("button: Start Server", stop) > stop, server.Output);
+	}
 }
