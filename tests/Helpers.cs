@@ -96,6 +96,7 @@ sealed class Child : IDisposable
 	{
 		_process.StandardInput.Close();
 		Assert.True(_process.WaitForExit(15000), "The program did not stop at the end of its input");
+		// Without a timeout it also waits until the last output lines have been read.
 		_process.WaitForExit();
 	}
 

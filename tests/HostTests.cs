@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -182,7 +183,8 @@ public class ServerJobTests
 		using var server = new Child("example.dll", "server");
 		foreach (var line in new[] { "click Start Server", "show", "click Stop Server", "show" }) server.Type(line);
 		server.EndInput();
-		int stop = server.Output.IndexOf("button: Stop Server");
-		Assert.True(stop >= 0 && server.Output.IndexOf("button: Start Server", stop) > stop, server.Output);
+		string output = server.Output;
+		int stop = output.IndexOf("button: Stop Server", StringComparison.Ordinal);
+		Assert.True(stop >= 0 && output.IndexOf("button: Start Server", stop, StringComparison.Ordinal) > stop, output);
 	}
 }
