@@ -372,12 +372,12 @@ public class Client2 : MonoBehaviour
     }
  
     /// <summary>
-    /// Builds a single white, fully transparent color array sized from the first mesh and reuses
-    /// it; a later mesh with a different vertex count gets an array of the wrong length.
+    /// Builds a single white, fully transparent color array and reuses it; a mesh with a different
+    /// vertex count gets a new array of its own length.
     /// </summary>
     void SetColorsForFace(Mesh mesh)
     {
-        if(_faceColors == null)
+        if(_faceColors == null || _faceColors.Length != mesh.vertexCount)
         {
             _faceColors = new Color[mesh.vertexCount];
             for(int i = _faceColors.Length-1; i>=0; i--)
@@ -649,6 +649,7 @@ public class Client2 : MonoBehaviour
 	{
 		ip = ipAddress;
 		_discovering = false;
+		buttonBackToPanelStart.interactable = true;
 		_serverIpKnown = true;
 		panelDiscoverServerIP.gameObject.SetActive(false);
 	}

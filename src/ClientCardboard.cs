@@ -358,6 +358,7 @@ public class ClientCardboard : MonoBehaviour
         textError.color = Color.red;
         textError.text = Request.GetError(error);
         Debug.Log("error");
+        _waitingToConnect = false;
     }
 
     // Call this method to connect this client to a server
@@ -413,12 +414,12 @@ public class ClientCardboard : MonoBehaviour
     }
 
     /// <summary>
-    /// Built once and reused for every face mesh, so its length comes from the first face mesh
-    /// seen; a later mesh with a different vertex count gets this same array.
+    /// Built once and reused for every face mesh, and built again for a mesh with a different
+    /// vertex count.
     /// </summary>
     private Color[] _faceColors = null;
     private void SetColorsForFace(Mesh mesh){
-        if (_faceColors == null)
+        if (_faceColors == null || _faceColors.Length != mesh.vertexCount)
         {
             _faceColors = new Color[mesh.vertexCount];
             int i = _faceColors.Length;

@@ -42,10 +42,12 @@ public class UpdClientDiscovering : MonoBehaviour
 			_asyncCallback = null;
 		}
 
+		// Cleared before the socket is closed, so the receive callback that closing ends sees null.
 		if (_updDiscovering != null)
 		{
-			_updDiscovering.Close();
+			UdpClient updDiscovering = _updDiscovering;
 			_updDiscovering = null;
+			updDiscovering.Close();
 		}
 	}
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static Scene;
@@ -118,6 +119,21 @@ public class NetworkTests
 		Assert.NotEqual(original, Grid());
 		server.Type("click Send Mesh original vertices to client");
 		Until(() => Grid().SequenceEqual(original), "the original mesh");
+	}
+
+	[Theory]
+	[InlineData("client")]
+	[InlineData("cardboard")]
+	public void A_face_mesh_of_another_vertex_count_still_gets_its_colors(string program)
+	{
+		Start(program);
+		var receive = typeof(RPCFunctions).GetMethod("RPCGetMesh", BindingFlags.Instance | BindingFlags.NonPublic);
+		foreach (int count in new[] { 9, 4 })
+		{
+			var data = SerializationHelpers.GetSerializedMesh(new Mesh { vertices = new Vector3[count] });
+			receive.Invoke(Get<RPCFunctions>("Client"), new object[] { data });
+			Assert.Equal(count, Get<MeshFilter>("ConnectedModel").mesh.colors.Length);
+		}
 	}
 
 	[Fact]
