@@ -13,7 +13,7 @@ public class Server : MonoBehaviour {
 	private System.Collections.IEnumerator Start()
 	{
 		_ipAddress = Network.player.ipAddress;
-		_hacePublicAddress = Network.HavePublicAddress();
+		_havePublicAddress = Network.HavePublicAddress();
 		// Keeps the session serviced while the window lacks focus.
 		Application.runInBackground = true;
 		_mammoImage1 = Resources.Load("mammo1") as Texture2D;
@@ -37,7 +37,7 @@ public class Server : MonoBehaviour {
 	string _ipAddress;
 
 
-	bool _hacePublicAddress;
+	bool _havePublicAddress;
 
 	private RPCFunctions _rpcFunctions;
 
@@ -136,7 +136,7 @@ public class Server : MonoBehaviour {
 
 	void StartServer() {
 		// NAT punchthrough is requested only when this machine lacks a public address.
-		NetworkConnectionError error = Network.InitializeServer(connections,(int)listenPort,!_hacePublicAddress);
+		NetworkConnectionError error = Network.InitializeServer(connections,listenPort,!_havePublicAddress);
 		if( error != NetworkConnectionError.NoError) {
 			Debug.LogError("ERROR Initializing server: "+error);
 			return;
@@ -176,8 +176,8 @@ public class Server : MonoBehaviour {
 	}
 
 	Vector3[] GetMeshVertices(Mesh mesh) {
-		GameObject _losketelonMayor = GameObject.Find("simBodyMesh");
-		return _losketelonMayor.GetComponent<MeshFilter>().mesh.vertices;
+		GameObject simBodyMesh = GameObject.Find("simBodyMesh");
+		return simBodyMesh.GetComponent<MeshFilter>().mesh.vertices;
 	}
 		
 	/// <summary>
@@ -187,9 +187,9 @@ public class Server : MonoBehaviour {
 	/// </summary>
 	Mesh CopyMesh( bool random) {
 		
-		GameObject _losketelonMayor = GameObject.Find("simBodyMesh");
+		GameObject simBodyMesh = GameObject.Find("simBodyMesh");
 
-		var copyVertices = _losketelonMayor.GetComponent<MeshFilter>().mesh.vertices;
+		var copyVertices = simBodyMesh.GetComponent<MeshFilter>().mesh.vertices;
 		var vertexCount = copyVertices.Length; 
 
 		var offsetRandom = 0.5f;
@@ -202,9 +202,9 @@ public class Server : MonoBehaviour {
 				copyVertices[i] = copyVertex;
 			}
 		}
-		GameObject _copiaLosketelon = GameObject.Find("simBody");
-		_copiaLosketelon.GetComponent<MeshFilter>().mesh.vertices = copyVertices;
-		return _copiaLosketelon.GetComponent<MeshFilter>().mesh;
+		GameObject simBody = GameObject.Find("simBody");
+		simBody.GetComponent<MeshFilter>().mesh.vertices = copyVertices;
+		return simBody.GetComponent<MeshFilter>().mesh;
 	}//m CopyMesh( random)
 
 	/// <summary>
@@ -212,8 +212,8 @@ public class Server : MonoBehaviour {
 	/// little-endian order. 1000 vertices become 12000 bytes; the capacity is preset to that size.
 	/// </summary>
 	byte[] VerticesToBytes() {
-		GameObject _copiaLosketelon = GameObject.Find("simBody");
-		var copyVertices = _copiaLosketelon.GetComponent<MeshFilter>().mesh.vertices;
+		GameObject simBody = GameObject.Find("simBody");
+		var copyVertices = simBody.GetComponent<MeshFilter>().mesh.vertices;
 		var vertexCount = copyVertices.Length; 
 
 		var ms = new System.IO.MemoryStream(vertexCount * 4 *3);
