@@ -494,8 +494,8 @@ public class Client2 : MonoBehaviour
 		{
 			_needToCalculateColormult = false;
 			float colorMult = 0;
-            float alpha = 0;
-            ComputeGreyValueCompensation(_image,ref colorMult, ref alpha);
+            float enhanceLight = 0;
+            ComputeGreyValueCompensation(_image,ref colorMult, ref enhanceLight);
 			ConnectedModel.GetComponent<MeshRenderer>().material.SetFloat("ColorMult",colorMult);
 		}
 		
