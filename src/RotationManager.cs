@@ -35,7 +35,7 @@ public class RotationManager : MonoBehaviour {
 	/// <summary>
 	/// After the delay, switches the target back to the demo face.
 	/// </summary>
-	IEnumerator CleanUpMessage(float time)
+	IEnumerator SetDemosAfter(float time)
 	{
 		yield return new WaitForSeconds(time);
 
@@ -44,7 +44,7 @@ public class RotationManager : MonoBehaviour {
 
 	void EsperaYCambia()
 	{
-		StartCoroutine(CleanUpMessage(3f));
+		StartCoroutine(SetDemosAfter(3f));
 	}
 
 	public void setFaces()
