@@ -422,9 +422,7 @@ public class ClientCardboard : MonoBehaviour
         if (_faceColors == null || _faceColors.Length != mesh.vertexCount)
         {
             _faceColors = new Color[mesh.vertexCount];
-            int i = _faceColors.Length;
-            // Counts down from Length-1 to 0, so every entry is set.
-            while ((i -= 1) >= 0)
+            for (int i = _faceColors.Length - 1; i >= 0; i--)
             {
                 _faceColors[i] = new Color(1f, 1f, 1f, 0f);
             }
